@@ -9,7 +9,6 @@ using CdaWrapper;
 using Cda;
 using EasyPrinterManagerV2.Model.Common;
 using EasyPrinterManagerV2.Model;
-using EasyPrinterManagerV2.Utility;
 using EasyPrinterManagerV2.ViewModel.DialogView;
 using EasyPrinterManagerV2.ViewModel;
 

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 
-using EasyPrinterManagerV2.AdapterLayer;
-
 namespace InstallerHelper
 {
     /// <summary>

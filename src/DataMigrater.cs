@@ -16,21 +16,6 @@ using System.Xml.Serialization;
 
 namespace InstallerHelper
 {
-    /// <summary>
-    /// Selected on the command line by /mode=&lt;value&gt;. MIGRATE covers the data migration from
-    /// the older product.
-    /// </summary>
-    enum INSTALLER_MODE
-    {
-        INSTALL,
-        UNINSTALL,
-        REINSTALL,
-        UPGRADE,
-        MIGRATE,
-        RESTARTTRAY,
-        ACTIVATESCAN
-    }
-
     class DataMigrater
     {
         static INSTALLER_MODE m_mode;
@@ -329,17 +314,15 @@ namespace InstallerHelper
                             case "oem":
                                 {
                                     string strOEM = param.Substring(param.IndexOf("=") + 1);
-                                    // Trim returns a new string and the result is discarded, so
-                                    // the value is stored untrimmed.
-                                    strOEM.Trim();
-                                    m_strOEM = strOEM;
+                                    // The value is stored trimmed, so "/oem= Quavilor" matches
+                                    // "Quavilor".
+                                    m_strOEM = strOEM.Trim();
                                 }
                                 break;
                             case "appname":
                                 {
                                     string strApp = param.Substring(param.IndexOf("=") + 1);
-                                    strApp.Trim();
-                                    m_strAppName = strApp;
+                                    m_strAppName = strApp.Trim();
                                 }
                                 break;
                             case "port":

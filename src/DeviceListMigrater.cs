@@ -3,7 +3,6 @@ using System;
 using System.IO;
 using System.Xml.Linq;
 using System.Collections.Generic;
-using EasyPrinterManagerV2.Utility;
 using EasyPrinterManagerV2.Model;
 using EasyPrinterManagerV2.Model.Common;
 using EasyPrinterManagerV2.ViewModel;

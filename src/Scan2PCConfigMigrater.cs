@@ -11,7 +11,6 @@ using System.Collections.Generic;
 using Microsoft.Win32.TaskScheduler;
 
 using EasyPrinterManagerV2.Model.Common;
-using EasyPrinterManagerV2.Model.MpsvEntity;
 using EasyPrinterManagerV2.Model.DeviceMgr;
 using EasyPrinterManagerV2.Model.ScantoPCSetting;
 using ScantoPCSetting = EasyPrinterManagerV2.Model.ScantoPCSetting;
