@@ -3,7 +3,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
 using System.Reflection;
 using System.Xml.Serialization;
 
@@ -24,6 +23,19 @@ namespace CdaWrapper
         [XmlElement(typeof(F2PC_CUSTOM_MONITOR))]
         [XmlElement(typeof(ALERT_CUSTOM_MONITOR))]
         public CDA_MONITOR Monitor;
+    }
+
+    /// <summary>
+    /// The task table; ids are never handed out twice, as LastId keeps the last one given.
+    /// </summary>
+    [XmlRoot("CDATasks")]
+    public class CDATaskTable
+    {
+        [XmlAttribute]
+        public uint LastId;
+
+        [XmlElement("CDATaskEntry")]
+        public List<CDATaskEntry> Tasks = new List<CDATaskEntry>();
     }
 
     public class CDAMgr
@@ -57,7 +69,7 @@ namespace CdaWrapper
         public int EnumTask(uint EnumFlag, Guid MonitorCLSID, uint BuffSize, uint[] TaskList, ref uint TaskCount)
         {
             TaskCount = 0;
-            foreach (CDATaskEntry entry in LoadTasks())
+            foreach (CDATaskEntry entry in LoadTable().Tasks)
             {
                 bool bMatch = (EnumFlag == CdaDefinitions.CDA_TASK_ENUM_TRAY) ? entry.Monitor is SYSTRAY_MONITOR : entry.Monitor.mMonitorCLSID == MonitorCLSID;
                 if (bMatch && TaskCount < Math.Min(BuffSize, TaskList.Length))
@@ -85,12 +97,12 @@ namespace CdaWrapper
 
         public int DeleteTask(uint TaskId)
         {
-            List<CDATaskEntry> tasks = LoadTasks();
-            if (tasks.RemoveAll(t => t.Id == TaskId) == 0)
+            CDATaskTable table = LoadTable();
+            if (table.Tasks.RemoveAll(t => t.Id == TaskId) == 0)
             {
                 return CDA_ERROR_NO_TASK;
             }
-            SaveTasks(tasks);
+            SaveTable(table);
             return 0;
         }
 
@@ -99,32 +111,32 @@ namespace CdaWrapper
         /// </summary>
         public int RestartTaskById(uint TaskId)
         {
-            List<CDATaskEntry> tasks = LoadTasks();
-            CDATaskEntry entry = tasks.Find(t => t.Id == TaskId);
+            CDATaskTable table = LoadTable();
+            CDATaskEntry entry = table.Tasks.Find(t => t.Id == TaskId);
             if (entry == null)
             {
                 return CDA_ERROR_NO_TASK;
             }
             entry.Restarts++;
-            SaveTasks(tasks);
+            SaveTable(table);
             return 0;
         }
 
         private int CreateTask(CDA_MONITOR Monitor, ref int TaskId)
         {
-            List<CDATaskEntry> tasks = LoadTasks();
+            CDATaskTable table = LoadTable();
             CDATaskEntry entry = new CDATaskEntry();
-            entry.Id = tasks.Count == 0 ? 1 : tasks.Max(t => t.Id) + 1;
+            entry.Id = ++table.LastId;
             entry.Monitor = Monitor;
-            tasks.Add(entry);
-            SaveTasks(tasks);
+            table.Tasks.Add(entry);
+            SaveTable(table);
             TaskId = (int)entry.Id;
             return 0;
         }
 
         private int FillMonitor(uint TaskId, CDA_MONITOR Monitor)
         {
-            CDATaskEntry entry = LoadTasks().Find(t => t.Id == TaskId);
+            CDATaskEntry entry = LoadTable().Tasks.Find(t => t.Id == TaskId);
             if (entry == null || entry.Monitor.GetType() != Monitor.GetType())
             {
                 return CDA_ERROR_NO_TASK;
@@ -145,24 +157,24 @@ namespace CdaWrapper
             }
         }
 
-        private static List<CDATaskEntry> LoadTasks()
+        private static CDATaskTable LoadTable()
         {
             if (!File.Exists(TablePath))
             {
-                return new List<CDATaskEntry>();
+                return new CDATaskTable();
             }
             using (Stream stream = File.OpenRead(TablePath))
             {
-                return (List<CDATaskEntry>)new XmlSerializer(typeof(List<CDATaskEntry>)).Deserialize(stream);
+                return (CDATaskTable)new XmlSerializer(typeof(CDATaskTable)).Deserialize(stream);
             }
         }
 
-        private static void SaveTasks(List<CDATaskEntry> tasks)
+        private static void SaveTable(CDATaskTable table)
         {
             Directory.CreateDirectory(Path.GetDirectoryName(TablePath));
             using (Stream stream = new FileStream(TablePath, FileMode.Create))
             {
-                new XmlSerializer(typeof(List<CDATaskEntry>)).Serialize(stream, tasks);
+                new XmlSerializer(typeof(CDATaskTable)).Serialize(stream, table);
             }
         }
     }
