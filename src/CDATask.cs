@@ -70,6 +70,7 @@ namespace InstallerHelper
                 try
                 {
                     BinaryFormatter binaryFormatter = new BinaryFormatter();
+                    binaryFormatter.Binder = new CDATaskInfoBinder();
                     objTaskItem = binaryFormatter.Deserialize(stream) as TaskItem;
                     stream.Close();
                 }
@@ -96,9 +97,11 @@ namespace InstallerHelper
             uint[] taskList = new uint[100];
             
 
-            if (GetCdaTrayTaskCount(ref taskList) > 0)
+            ushort nTrayTaskCount = GetCdaTrayTaskCount(ref taskList);
+
+            if (nTrayTaskCount > 0)
             {
-                foreach (uint uTaskId in taskList)
+                foreach (uint uTaskId in taskList.Take(nTrayTaskCount))
                 {
                     CDAManager.DeleteTask(uTaskId);
                     LOG.Debug("DeleteAllCdaTrayTask for CDA Task id = {0}.", uTaskId.ToString());
@@ -511,8 +514,9 @@ namespace InstallerHelper
                 }
             }
 
-            catch (Exception)
+            catch (Exception ex)
             {
+                LOG.Debug("SerializeCDATaskInfo Exception occured while serialization, Message = {0}", ex.Message);
             }
         }
 
@@ -528,12 +532,14 @@ namespace InstallerHelper
                 try
                 {
                     BinaryFormatter binaryFormatter = new BinaryFormatter();
+                    binaryFormatter.Binder = new CDATaskInfoBinder();
                     m_objCDATaskInfo = binaryFormatter.Deserialize(stream) as CDATaskInfo;
                     stream.Close();
                 }
                 catch (Exception ex)
                 {
                     string _strMessage = ex.Message;
+                    LOG.Debug("DeserializeCDATaskInfo Exception occured while deserialization, Message = {0}", _strMessage);
 
                     if (stream != null)
                         stream.Close();
@@ -564,8 +570,9 @@ namespace InstallerHelper
                 }
             }
 
-            catch (Exception)
+            catch (Exception ex)
             {
+                LOG.Debug("ReCreateAllCDATasks Exception occured while CreateTask, Message = {0}", ex.Message);
             }
         }
 
