@@ -262,9 +262,9 @@ namespace InstallerHelper
                     }
                     else if (nInterval <= 30)
                     {
-                        // This can yield 15, even though the predefined mapping never produces it.
-                        // For example, 22 - 8 = 14 gives 15; 23 gives 30.
-                        nClosestAlertInterval = (nInterval - 8) < 15 ? 15 : 30;
+                        // Rounds to 10 or 30. For example, 19 - 10 = 9 is below 10, so it gives 10;
+                        // 20 gives 30.
+                        nClosestAlertInterval = (nInterval - 10) < 10 ? 10 : 30;
                     }
                     else if (nInterval <= 60)
                     {

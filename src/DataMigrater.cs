@@ -156,6 +156,9 @@ namespace InstallerHelper
                             catch (System.Exception e)
                             {
                                 string exceptionMessage = e.Message;
+                                LOG.Debug("EPM2Migrator Exception occured in data migration, backup kept. Message = {0}", exceptionMessage);
+                                // The backup stays under the temp folder, so the data is not lost.
+                                break;
                             }
 
                             // Removes the whole backup tree under the temp folder. The second

@@ -1,6 +1,7 @@
 using System;
 
 using System.IO;
+using System.Linq;
 using System.Xml.Linq;
 using System.Collections.Generic;
 using EasyPrinterManagerV2.Model;
@@ -77,7 +78,7 @@ namespace InstallerHelper
                     objDeviceInfo.deviceid = element.Attribute("deviceid").Value;
                     objDeviceInfo.extdeviceid = element.Attribute("extdevid").Value;
                     m_listDeviceList.Add(objDeviceInfo);
-                    element = (XElement)element.NextNode;
+                    element = element.ElementsAfterSelf("printerinfo").FirstOrDefault();
                 } // end while
             }
             catch (Exception ex)

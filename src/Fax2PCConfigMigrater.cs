@@ -54,7 +54,8 @@ namespace InstallerHelper
                     reader.ReadStartElement("activationlist");
                     reader.MoveToContent();
                     // Walks the sibling "device" elements one by one. ReadElementString moves past
-                    // each element, so the loop ends at the first node that is not named "device".
+                    // each element and MoveToContent past the white space after it, so the loop
+                    // ends at the first element that is not named "device".
                     while (reader.Name.CompareTo("device") == 0)
                     {
                         // Attributes must be read before ReadElementString, because that call
@@ -68,6 +69,7 @@ namespace InstallerHelper
                         {
                             bReturn = SaveFaxRegistrationXml(strUserIdID, strUniqueId, strDevIdentifier);
                         }
+                        reader.MoveToContent();
                     }
 
                     reader.Close();
@@ -267,8 +269,8 @@ namespace InstallerHelper
         /// <returns></returns>
         public bool CreateFax2pcTask(string strPort, string strDevIdentifier, bool IsUSB)
         {
-            // Starts as true, so a port that is not enabled counts as success, and so does an
-            // exception, which is swallowed.
+            // Starts as true, so a port that is not enabled counts as success; an exception
+            // returns false.
             bool bSuccess = true;
             try
             {
@@ -277,7 +279,7 @@ namespace InstallerHelper
             }
             catch (Exception e)
             {
-
+                bSuccess = false;
             }
             return bSuccess;
         }
@@ -306,6 +308,7 @@ namespace InstallerHelper
                         {
                             return true;
                         }
+                        reader.MoveToContent();
                     }
                 }
             }

@@ -84,9 +84,9 @@ namespace InstallerHelper
                          configReader.ReadStartElement("activationlist");
                          configReader.MoveToContent();
 
-                         // ReadElementString below consumes the whole <device> element and moves
-                         // the reader to the next sibling, so the loop ends at the first node not
-                         // named "device".
+                         // ReadElementString below consumes the whole <device> element and
+                         // MoveToContent skips the white space after it, so the loop ends at the
+                         // first element not named "device".
                          while (configReader.Name.CompareTo("device") == 0)
                          {
                              string strUserID = configReader.GetAttribute("userid");
@@ -130,6 +130,7 @@ namespace InstallerHelper
 
                                  return scanCred.GenerateXml();
                              }
+                             configReader.MoveToContent();
                          }
 
                          configReader.Close();
@@ -664,7 +665,7 @@ namespace InstallerHelper
                     return false;
                 }
             }
-            catch (Exception ex) { }
+            catch (Exception ex) { return false; }
 
             return true;
         }
@@ -699,6 +700,7 @@ namespace InstallerHelper
                         // The element text (the port) is the key. A second device with the same
                         // port makes Add throw.
                         m_dicScanEnabledDeviceInfo.Add(configReader.ReadElementString(), strDeviceInfo);
+                        configReader.MoveToContent();
                     }
 
                     configReader.Close();

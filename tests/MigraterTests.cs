@@ -63,8 +63,8 @@ namespace InstallerHelper.Tests
         [InlineData("printeralert", 3, 0, 10)]
         [InlineData("printeralert", 9, 7, 5)]
         [InlineData("printeralert", 9, 8, 10)]
-        [InlineData("printeralert", 9, 22, 15)]
-        [InlineData("printeralert", 9, 23, 30)]
+        [InlineData("printeralert", 9, 19, 10)]
+        [InlineData("printeralert", 9, 20, 30)]
         [InlineData("printeralert", 9, 121, 5)]
         [InlineData("emailalert", 4, 0, 12)]
         [InlineData("emailalert", 9, 4, 3)]
@@ -139,6 +139,15 @@ namespace InstallerHelper.Tests
             }
         }
 
+        [Fact]
+        public void ScanTaskOfPortMissingFromBackupFails()
+        {
+            using (VendorBackup backup = new VendorBackup("ScanTaskVendor"))
+            {
+                Assert.False(new Scan2PCConfigMigrater(backup.Vendor, "EPM").CreateScan2pcTask("127.0.0.9", "dev"));
+            }
+        }
+
         [Theory]
         [InlineData("1234", true, "00:15:99:aa:bb:01", "1234")]
         [InlineData("", true, "00:15:99:aa:bb:01", null)]
@@ -149,7 +158,7 @@ namespace InstallerHelper.Tests
             {
                 backup.Edit(@"ScanConfig/pcscanactivationcred.xml", x =>
                 {
-                    XElement xDevice = x.Root.Element("device");
+                    XElement xDevice = x.Root.Elements("device").Single(d => d.Value == "127.0.0.2");
                     xDevice.SetAttributeValue("password", strPassword);
                     if (!bHasMac)
                     {

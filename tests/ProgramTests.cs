@@ -77,10 +77,25 @@ namespace InstallerHelper.Tests
                 Assert.Single(sandbox.Tasks("SYSTRAY_MONITOR"));
 
                 XElement xAlert = XDocument.Load(Path.Combine(sandbox.EPMAppData, "Alert", "Alert.xml")).Root;
-                Assert.Equal("15", xAlert.Element("AlertInterval").Value);
+                Assert.Equal("30", xAlert.Element("AlertInterval").Value);
                 Assert.Equal("6", xAlert.Element("EmailAlertInterval").Value);
                 Assert.Equal("smtp.example.org", xAlert.Element("EPMEmailAlertConfiguration").Element("SMTPServer").Value);
                 Assert.False(Directory.Exists(Path.Combine(sandbox.Temp, "Quavilor")));
+            }
+        }
+
+        [Fact]
+        public void MigrateKeepsBackupWhenADeviceStepThrows()
+        {
+            using (Sandbox sandbox = new Sandbox())
+            {
+                sandbox.AddBackupAndDevices();
+                File.WriteAllText(Path.Combine(sandbox.Devices, "USB001.xml"), "not xml");
+
+                Assert.Equal(0, sandbox.Run("/mode=migrate"));
+
+                Assert.True(File.Exists(Path.Combine(sandbox.Temp, "Quavilor", "EPMBackup", "Config.xml")));
+                Assert.Single(sandbox.Tasks("SYSTRAY_MONITOR"));
             }
         }
 
