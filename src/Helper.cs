@@ -244,6 +244,7 @@ namespace InstallerHelper
                         if (rk1 != null)
                         {
                             string[] subKeys = rk1.GetSubKeyNames();
+                            rk1.Close();
                             if (subKeys.Length == 0)
                             {
                                 Registry.Users.DeleteSubKeyTree(string.Format("{0}\\{1}", mysid, subkey), false);
@@ -253,6 +254,7 @@ namespace InstallerHelper
                                 // rk is opened only after the app key is deleted; the OEM key is
                                 // still expected to exist because it was the parent just checked.
                                 string[] subKeys1 = rk.GetSubKeyNames();
+                                rk.Close();
                                 if (subKeys1.Length == 0)
                                 {
                                     Registry.Users.DeleteSubKeyTree(string.Format("{0}\\{1}", mysid, subkey), false);
@@ -297,7 +299,7 @@ namespace InstallerHelper
                         // Returns "" when the value is absent, and null when the key is absent;
                         // only a non-empty path is used.
                         string strAppDataPath=(string) Registry.GetValue(appDataLocation, "AppData", "");
-                        if (strAppDataPath.Count() > 0)
+                        if (!string.IsNullOrEmpty(strAppDataPath))
                         {
                             // Delete the appdata folder specific to the user.
                             string folderToBeDeleted = strAppDataPath + "\\" + OemName+"\\"+AppName;
@@ -383,13 +385,13 @@ namespace InstallerHelper
                         RegistryKey rkDeviceInfo = Registry.LocalMachine.OpenSubKey(strPortPath);
                         if (rkDeviceInfo != null)
                         {
-                            // A missing PortName makes GetValue return null, and ToString then
-                            // throws out of this method.
-                            string port = rkDeviceInfo.GetValue("PortName").ToString();
+                            // A missing PortName gives "", and that device is skipped.
+                            string port = rkDeviceInfo.GetValue("PortName", "").ToString();
                             if (port.Length > 0)
                             {
                                 lstPorts.Add(port);
                             }
+                            rkDeviceInfo.Close();
                         }
                     }
                 }
@@ -646,6 +648,9 @@ namespace InstallerHelper
                     // The value's presence is what matters, so an empty string is written.
                     rkDotNetLauncher.SetValue("NoStartPage", string.Empty, RegistryValueKind.String);
                 }
+                if (rkDotNetLauncher != null)
+                    rkDotNetLauncher.Close();
+                key.Close();
             }
             // Always returns true, even when the Applications key could not be opened.
             return true;
