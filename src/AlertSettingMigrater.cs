@@ -105,9 +105,9 @@ namespace InstallerHelper
             {
                 // Only the exact text "1" counts as enabled; "true", " 1" or an empty value all
                 // become false.
-                m_objPrinterAlertSettings.IsPrintingJobAlert = xElemPrinterAlert.Element("when").Element("printing").Value.CompareTo("1") != 0 ? false : true;
-                m_objPrinterAlertSettings.IsWarningAlert = xElemPrinterAlert.Element("when").Element("errorcancontinue").Value.CompareTo("1") != 0 ? false : true;
-                m_objPrinterAlertSettings.IsErrorAlert = xElemPrinterAlert.Element("when").Element("onerror").Element("enabled").Value.CompareTo("1") != 0 ? false : true;
+                m_objPrinterAlertSettings.IsPrintingJobAlert = xElemPrinterAlert.Element("when").Element("printing").Value.CompareTo("1") == 0;
+                m_objPrinterAlertSettings.IsWarningAlert = xElemPrinterAlert.Element("when").Element("errorcancontinue").Value.CompareTo("1") == 0;
+                m_objPrinterAlertSettings.IsErrorAlert = xElemPrinterAlert.Element("when").Element("onerror").Element("enabled").Value.CompareTo("1") == 0;
                 // A predefined value of 0 to 4 is mapped directly; anything above 4 means the
                 // custom interval is used instead.
                 if (Convert.ToInt32(xElemPrinterAlert.Element("when").Element("interval").Element("predefined").Value) <= 4)
@@ -156,7 +156,7 @@ namespace InstallerHelper
         {
             try
             {
-                m_objPrinterAlertSettings.IsEmailNotification = xElemEmailAlert.Element("statussetup").Value.CompareTo("1") != 0 ? false : true;
+                m_objPrinterAlertSettings.IsEmailNotification = xElemEmailAlert.Element("statussetup").Value.CompareTo("1") == 0;
                 // A predefined value of 0 to 5 is mapped directly; anything above 5 means the
                 // custom interval is used instead.
                 if (Convert.ToInt32(xElemEmailAlert.Element("interval").Element("predefined").Value) <= 5)
@@ -193,7 +193,7 @@ namespace InstallerHelper
                 // A new configuration is built, so nothing from a default instance is kept.
                 m_objPrinterAlertSettings.EPMEmailAlertConfiguration = new EmailAlertConfiguration();
                 m_objPrinterAlertSettings.EPMEmailAlertConfiguration.SMTPServer = xElemEmailAlert.Element("smtpconfig").Element("server").Value;
-                m_objPrinterAlertSettings.EPMEmailAlertConfiguration.SMTPAuthentication = xElemEmailAlert.Element("smtpconfig").Element("smtpauthrequired").Value.CompareTo("1") != 0 ? false : true;
+                m_objPrinterAlertSettings.EPMEmailAlertConfiguration.SMTPAuthentication = xElemEmailAlert.Element("smtpconfig").Element("smtpauthrequired").Value.CompareTo("1") == 0;
                 m_objPrinterAlertSettings.EPMEmailAlertConfiguration.SMTPServerLoginName = xElemEmailAlert.Element("smtpconfig").Element("userid").Value;
                 // The password is copied exactly as stored in the backup, with no transformation.
                 m_objPrinterAlertSettings.EPMEmailAlertConfiguration.SMTPServerLoginPassword = xElemEmailAlert.Element("smtpconfig").Element("password").Value;
@@ -205,8 +205,8 @@ namespace InstallerHelper
                 m_objPrinterAlertSettings.EPMEmailAlertConfiguration.EmailAlertContents.Introduction = xElemEmailAlert.Element("content").Element("introduction").Value;
                 // The old "conclusion" element maps to Footer.
                 m_objPrinterAlertSettings.EPMEmailAlertConfiguration.EmailAlertContents.Footer = xElemEmailAlert.Element("content").Element("conclusion").Value;
-                m_objPrinterAlertSettings.EPMEmailAlertConfiguration.EmailAlertContents.IsHostNameDisplayed = xElemEmailAlert.Element("content").Element("hostname").Value.CompareTo("1") != 0 ? false : true;
-                m_objPrinterAlertSettings.EPMEmailAlertConfiguration.EmailAlertContents.IsUserNameDisplayed = xElemEmailAlert.Element("content").Element("username").Value.CompareTo("1") != 0 ? false : true;
+                m_objPrinterAlertSettings.EPMEmailAlertConfiguration.EmailAlertContents.IsHostNameDisplayed = xElemEmailAlert.Element("content").Element("hostname").Value.CompareTo("1") == 0;
+                m_objPrinterAlertSettings.EPMEmailAlertConfiguration.EmailAlertContents.IsUserNameDisplayed = xElemEmailAlert.Element("content").Element("username").Value.CompareTo("1") == 0;
 
             }
             catch (Exception ex)

@@ -158,7 +158,7 @@ namespace InstallerHelper
 
             int nResult = CDAManager.CreateSysTrayTask(TaskFlags, sTrayMonitor, action, ref TaskId);
 
-            bRetVal = (nResult == 0)?true:false;
+            bRetVal = nResult == 0;
 
             LOG.Debug("CreateCdaTrayTask Result SUCESS = {0}, CDA Result code = {1}, CDA Task id = {2}.", bRetVal, nResult.ToString(), TaskId.ToString());
 

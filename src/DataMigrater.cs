@@ -67,14 +67,14 @@ namespace InstallerHelper
                             {
                                 S2PCTaskInfo scan2pcTask = CDATask.m_objCDATaskInfo.m_dicScan2pcTaskList[scan2pcItem];
 
-                                objScanFaxProtocolHandler.UnregisterScan2PCUser(scan2pcTask.m_DeviceIdentifier, scan2pcTask.m_DeviceUniqueKey, (scan2pcTask.m_DeviceConnectionType == Cda.CdaDefinitions.SCAN2PC_CONNECTION_TYPE_USB) ? true : false, (scan2pcTask.m_ScannerType == Cda.CdaDefinitions.SCAN2PC_SCANNER_TYPE_NONLCD) ? true : false);
+                                objScanFaxProtocolHandler.UnregisterScan2PCUser(scan2pcTask.m_DeviceIdentifier, scan2pcTask.m_DeviceUniqueKey, scan2pcTask.m_DeviceConnectionType == Cda.CdaDefinitions.SCAN2PC_CONNECTION_TYPE_USB, scan2pcTask.m_ScannerType == Cda.CdaDefinitions.SCAN2PC_SCANNER_TYPE_NONLCD);
                             }
 
                             foreach (UInt32 fax2pcItem in CDATask.m_objCDATaskInfo.m_dicFax2pcTaskList.Keys)
                             {
                                 F2PCTaskInfo fax2pcTask = CDATask.m_objCDATaskInfo.m_dicFax2pcTaskList[fax2pcItem];
 
-                                objScanFaxProtocolHandler.UnregisterFax2pcUser(fax2pcTask.m_DeviceIdentifier, fax2pcTask.m_DeviceUniqueKey, (fax2pcTask.m_DeviceConnectionType == Cda.CdaDefinitions.FAX2PC_CONNECTION_TYPE_USB) ? true : false);
+                                objScanFaxProtocolHandler.UnregisterFax2pcUser(fax2pcTask.m_DeviceIdentifier, fax2pcTask.m_DeviceUniqueKey, fax2pcTask.m_DeviceConnectionType == Cda.CdaDefinitions.FAX2PC_CONNECTION_TYPE_USB);
                             }
 
                             Helper.DeleteTrayMenuList(m_strOEM, m_strAppName);

@@ -61,7 +61,7 @@ namespace InstallerHelper
                 {
                     DeviceInfo objDeviceInfo = new DeviceInfo();
 
-                    objDeviceInfo.isUSB = element.Attribute("isusb").Value.CompareTo("1") == 0 ? true : false;
+                    objDeviceInfo.isUSB = element.Attribute("isusb").Value.CompareTo("1") == 0;
 
                     if (element.Attribute("isusb").Value.CompareTo("1") == 0)
                     {

@@ -200,7 +200,7 @@ namespace InstallerHelper
 
               
                 // A flag counts as set only when its text is exactly "1".
-                obFax2pcConfig.IsPrintFax = xFax2PCConfigDoc.Element("pcfaxconfig").Element("common").Element("printfax").Value.CompareTo("1") == 0 ? true : false;
+                obFax2pcConfig.IsPrintFax = xFax2PCConfigDoc.Element("pcfaxconfig").Element("common").Element("printfax").Value.CompareTo("1") == 0;
 
                 // When both flags are set, the alert wins over opening the viewer. When neither is
                 // set, the action is the quiet mode.

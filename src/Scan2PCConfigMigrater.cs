@@ -332,7 +332,7 @@ namespace InstallerHelper
                         objScanProfile.ClonedScanCapability.SettingsItems[ScantoPCSetting.Scan2PCSettingsType.OCR_LANGUAGE].CurrentValue = scanSettingValue;
 
                         objScanProfile.ScanSettingObject.BasicSetting.FileSetting.OCRSetting.IsEnabled = true;
-                        objScanProfile.ScanSettingObject.BasicSetting.FileSetting.OCRSetting.DeleteOnOCR = xElem.Element("ocr").Element("deleteonocr").Value.CompareTo("1") != 0 ? false : true;
+                        objScanProfile.ScanSettingObject.BasicSetting.FileSetting.OCRSetting.DeleteOnOCR = xElem.Element("ocr").Element("deleteonocr").Value.CompareTo("1") == 0;
                         objScanProfile.ScanSettingObject.BasicSetting.FileSetting.OCRSetting.OCRFormat = Convert.ToUInt32(xElem.Element("format").Element("selectedtype").Value);
                         // The OCR language number is read from format/ocrlanguage here, while the
                         // capability value above reads it from ocr/ocrlanguage.
@@ -476,12 +476,12 @@ namespace InstallerHelper
             {
                 // Flags in the backup use "1" for on. Any other text, including "0" or an empty
                 // string, means off.
-                objScanProfile.ScanSettingObject.ImageSetting.EnhanceImage.DeScreen = xElem.Element("descreen").Value.CompareTo("1") != 0 ? false : true;
-                objScanProfile.ScanSettingObject.ImageSetting.EnhanceImage.FringeScreen = xElem.Element("fringescreen").Value.CompareTo("1") != 0 ? false : true;
-                objScanProfile.ScanSettingObject.ImageSetting.EnhanceImage.AutoExposure = xElem.Element("autoexposure").Value.CompareTo("1") != 0 ? false : true;
-                objScanProfile.ScanSettingObject.ImageSetting.EnhanceImage.AutoColorBalance = xElem.Element("autocolorbalance").Value.CompareTo("1") != 0 ? false : true;
+                objScanProfile.ScanSettingObject.ImageSetting.EnhanceImage.DeScreen = xElem.Element("descreen").Value.CompareTo("1") == 0;
+                objScanProfile.ScanSettingObject.ImageSetting.EnhanceImage.FringeScreen = xElem.Element("fringescreen").Value.CompareTo("1") == 0;
+                objScanProfile.ScanSettingObject.ImageSetting.EnhanceImage.AutoExposure = xElem.Element("autoexposure").Value.CompareTo("1") == 0;
+                objScanProfile.ScanSettingObject.ImageSetting.EnhanceImage.AutoColorBalance = xElem.Element("autocolorbalance").Value.CompareTo("1") == 0;
 
-                objScanProfile.ScanSettingObject.ImageSetting.EnhanceImage.BackgroundRemoval.IsEnabled = xElem.Element("backgroundremoval").Element("enabled").Value.CompareTo("1") != 0 ? false : true;
+                objScanProfile.ScanSettingObject.ImageSetting.EnhanceImage.BackgroundRemoval.IsEnabled = xElem.Element("backgroundremoval").Element("enabled").Value.CompareTo("1") == 0;
                 switch (xElem.Element("backgroundremoval").Element("type").Value)
                 {
                     case "Auto":
@@ -506,10 +506,10 @@ namespace InstallerHelper
         {
             try
             {
-                objScanProfile.ScanSettingObject.ImageSetting.AdjustImage.AutoCrop = xElem.Element("autocrop").Value.CompareTo("1") != 0 ? false : true;
-                objScanProfile.ScanSettingObject.ImageSetting.AdjustImage.AutoStraighten = xElem.Element("autostraighten").Value.CompareTo("1") != 0 ? false : true;
+                objScanProfile.ScanSettingObject.ImageSetting.AdjustImage.AutoCrop = xElem.Element("autocrop").Value.CompareTo("1") == 0;
+                objScanProfile.ScanSettingObject.ImageSetting.AdjustImage.AutoStraighten = xElem.Element("autostraighten").Value.CompareTo("1") == 0;
 
-                objScanProfile.ScanSettingObject.ImageSetting.AdjustImage.ImageAutoRotation.IsEnabled = xElem.Element("autorotation").Element("enabled").Value.CompareTo("1") != 0 ? false : true;
+                objScanProfile.ScanSettingObject.ImageSetting.AdjustImage.ImageAutoRotation.IsEnabled = xElem.Element("autorotation").Element("enabled").Value.CompareTo("1") == 0;
                 switch (xElem.Element("autorotation").Element("type").Value)
                 {
                     case "Auto":
@@ -532,7 +532,7 @@ namespace InstallerHelper
                         break;
                 }
 
-                objScanProfile.ScanSettingObject.ImageSetting.AdjustImage.BlankPageType.IsEnabled = xElem.Element("blankpagedetection").Element("enabled").Value.CompareTo("1") != 0 ? false : true;
+                objScanProfile.ScanSettingObject.ImageSetting.AdjustImage.BlankPageType.IsEnabled = xElem.Element("blankpagedetection").Element("enabled").Value.CompareTo("1") == 0;
                 switch (xElem.Element("blankpagedetection").Element("type").Value)
                 {
                     case "Delete page":
@@ -543,7 +543,7 @@ namespace InstallerHelper
                         break;
                 }
 
-                objScanProfile.ScanSettingObject.ImageSetting.AdjustImage.BarcodeSeperation = xElem.Element("barcodeseparation").Value.CompareTo("1") != 0 ? false : true;
+                objScanProfile.ScanSettingObject.ImageSetting.AdjustImage.BarcodeSeperation = xElem.Element("barcodeseparation").Value.CompareTo("1") == 0;
 
                 LoadWaterMarkSetting(xElem.Element("watermark"), ref objScanProfile);
             }
@@ -556,7 +556,7 @@ namespace InstallerHelper
         {
             try
             {
-                objScanProfile.ScanSettingObject.ImageSetting.AdjustImage.ImageWatermark.IsEnabled = xElem.Element("enabled").Value.CompareTo("1") != 0 ? false : true;
+                objScanProfile.ScanSettingObject.ImageSetting.AdjustImage.ImageWatermark.IsEnabled = xElem.Element("enabled").Value.CompareTo("1") == 0;
                 switch (xElem.Element("type").Value)
                 {
                     case "text":
@@ -611,7 +611,7 @@ namespace InstallerHelper
                 objScanProfile.ScanSettingObject.ImageSetting.AdjustImage.ImageWatermark.Info.Angle.AngleValue = Convert.ToUInt32(xElem.Element("info").Element("angle").Element("amount").Value);
 
                 objScanProfile.ScanSettingObject.ImageSetting.AdjustImage.ImageWatermark.Info.ImageFilepath = xElem.Element("info").Element("imagefile").Value;
-                objScanProfile.ScanSettingObject.ImageSetting.AdjustImage.ImageWatermark.Info.FirstPageOnly = xElem.Element("info").Element("firstpageonly").Value.CompareTo("1") != 0 ? false : true;
+                objScanProfile.ScanSettingObject.ImageSetting.AdjustImage.ImageWatermark.Info.FirstPageOnly = xElem.Element("info").Element("firstpageonly").Value.CompareTo("1") == 0;
             }
             catch(Exception ex) { return false; }
 
