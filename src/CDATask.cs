@@ -538,8 +538,7 @@ namespace InstallerHelper
                 }
                 catch (Exception ex)
                 {
-                    string _strMessage = ex.Message;
-                    LOG.Debug("DeserializeCDATaskInfo Exception occured while deserialization, Message = {0}", _strMessage);
+                    LOG.Debug("DeserializeCDATaskInfo Exception occured while deserialization, Message = {0}", ex.Message);
 
                     if (stream != null)
                         stream.Close();

@@ -155,8 +155,7 @@ namespace InstallerHelper
                             }
                             catch (System.Exception e)
                             {
-                                string exceptionMessage = e.Message;
-                                LOG.Debug("EPM2Migrator Exception occured in data migration, backup kept. Message = {0}", exceptionMessage);
+                                LOG.Debug("EPM2Migrator Exception occured in data migration, backup kept. Message = {0}", e.Message);
                                 // The backup stays under the temp folder, so the data is not lost.
                                 break;
                             }
@@ -170,9 +169,8 @@ namespace InstallerHelper
                                 Directory.Delete(strPath, true);
                                 Directory.Delete(Path.GetTempPath() + "\\" + m_strOEM);
                             }
-                            catch (System.Exception e)
+                            catch (System.Exception)
                             {
-                                string exceptionMessage = e.Message;
                             }
                         }
                         break;
@@ -238,7 +236,7 @@ namespace InstallerHelper
                             // This relies on EPMAppData ending in a separator.
                             string strPath = AppConfiguration.EPMAppData + "tray.bin";
 
-                            using (Stream output = new FileStream(String.Format(strPath), FileMode.Create))
+                            using (Stream output = new FileStream(strPath, FileMode.Create))
                             {
                                 System.Runtime.Serialization.Formatters.Binary.BinaryFormatter serializer = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
                                 serializer.Serialize(output, oTaskItem);

@@ -41,8 +41,7 @@ namespace InstallerHelper
 	/// <returns></returns>
         public static string AppTrayIconPath()
         {
-            string strTrayIconPath = GetCurrentPath() + AppConfiguration.TrayIconName;
-            return strTrayIconPath;
+            return GetCurrentPath() + AppConfiguration.TrayIconName;
         }
 
         /// <summary>
@@ -99,7 +98,6 @@ namespace InstallerHelper
             LOG.Debug("Method entry WriteTrayMenuListToReg");
             try
             {
-                int index = 0;
                 foreach (TrayMenuItem menuitem in MenuItems)
                 {
                     // Mutating the item here changes the caller's list object, so the flags
@@ -123,7 +121,6 @@ namespace InstallerHelper
                             try
                             {
                                 SecurityIdentifier mysid = new SecurityIdentifier(sk);
-                                string usersid = mysid.ToString();
                                 // The doubled backslash yields "Software\\" in the key path; the
                                 // same form is used when deleting, so both must stay in step.
                                 string subkey = "Software\\\\" + OemName + "\\" + AppName + "\\Tray Menu\\" + menuitem.ItemID.ToString();
@@ -182,8 +179,6 @@ namespace InstallerHelper
                                     }
                                     rkIDS.Close();
                                 }
-                                index++;
-
                             }
                             catch (Exception ex)
                             {
@@ -227,7 +222,6 @@ namespace InstallerHelper
                     if (!sk.Contains("DEFAULT") && !sk.ToLower().Contains("class"))
                     {
                         SecurityIdentifier mysid = new SecurityIdentifier(sk);
-                        string usersid = mysid.ToString();
                         string subkey = "Software\\\\" + OemName + "\\" + AppName + "\\Tray Menu\\";
                         // DeleteSubKeyTree with false does not throw when the key is already
                         // missing, so repeated uninstalls are harmless.
@@ -292,7 +286,6 @@ namespace InstallerHelper
                     if (!sk.Contains("DEFAULT") && !sk.ToLower().Contains("class"))
                     {
                         SecurityIdentifier mysid = new SecurityIdentifier(sk);
-                        string usersid = mysid.ToString();
                         // The user's AppData path is read from that hive's Shell Folders values,
                         // so it works for users other than the one running the installer.
                         string appDataLocation = "HKEY_USERS\\" +sk+ "\\Software\\Microsoft\\Windows\\CurrentVersion\\Explorer\\Shell Folders\\";

@@ -137,9 +137,8 @@ namespace InstallerHelper
                      }
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string ex_Msg = ex.Message;
             }
 
             return false;
