@@ -73,7 +73,7 @@ namespace InstallerHelper
 
                 XmlSerializer XmlSerial = new XmlSerializer(typeof(PrinterAlertSettings));
                 XmlWriterSettings XmlWtSettings = new XmlWriterSettings();
-                XmlWtSettings.Encoding = System.Text.Encoding.UTF8;
+                XmlWtSettings.Encoding = Encoding.UTF8;
                 XmlWtSettings.IndentChars = "\t";
                 XmlWtSettings.Indent = true;
                 XmlWtSettings.NewLineChars = "\r\n";

@@ -27,12 +27,12 @@ namespace InstallerHelper
 
             if (String.IsNullOrEmpty(_OemName))
             {
-                _OemName = EasyPrinterManagerV2.Model.Common.AppConfiguration.MFG;
+                _OemName = AppConfiguration.MFG;
             }
 
             if (String.IsNullOrEmpty(_AppName))
             {
-                _AppName = EasyPrinterManagerV2.Model.Common.AppConfiguration.ApplicationName;
+                _AppName = AppConfiguration.ApplicationName;
             }
         }
 
@@ -60,7 +60,7 @@ namespace InstallerHelper
         {
             TaskItem objTaskItem = null;
 
-            string strIconFilePath = EasyPrinterManagerV2.Model.Common.AppConfiguration.EPMAppData + "tray.bin";
+            string strIconFilePath = AppConfiguration.EPMAppData + "tray.bin";
 
             if (!File.Exists(strIconFilePath))
                 return 0;
@@ -179,7 +179,7 @@ namespace InstallerHelper
             Monitor.mVendorName = OemName;
             if (String.IsNullOrEmpty(Monitor.mVendorName))
             {
-                Monitor.mVendorName = EasyPrinterManagerV2.Model.Common.AppConfiguration.MFG;
+                Monitor.mVendorName = AppConfiguration.MFG;
             }
 
             if (String.IsNullOrEmpty(Monitor.mVendorName))
@@ -245,7 +245,7 @@ namespace InstallerHelper
             Monitor.mVendorName = OemName;
             if (String.IsNullOrEmpty(Monitor.mVendorName))
             {
-                Monitor.mVendorName = EasyPrinterManagerV2.Model.Common.AppConfiguration.MFG;
+                Monitor.mVendorName = AppConfiguration.MFG;
             }
 
             if (String.IsNullOrEmpty(Monitor.mVendorName))
@@ -302,7 +302,7 @@ namespace InstallerHelper
             Monitor.mVendorName = OemName;
             if (String.IsNullOrEmpty(Monitor.mVendorName))
             {
-                Monitor.mVendorName = EasyPrinterManagerV2.Model.Common.AppConfiguration.MFG;
+                Monitor.mVendorName = AppConfiguration.MFG;
             }
             Monitor.mAlertTypeFlags = AlertTypeFlags;
             Monitor.mPrinterAlertInterval = PrinterAlertInterval;
@@ -504,7 +504,7 @@ namespace InstallerHelper
         {
             try
             {
-                string strIconFilePath = EasyPrinterManagerV2.Model.Common.AppConfiguration.EPMAppData + "CDATaskInfo.bin";
+                string strIconFilePath = AppConfiguration.EPMAppData + "CDATaskInfo.bin";
 
                 using (Stream stream = new FileStream(strIconFilePath, FileMode.Create))
                 {
@@ -522,7 +522,7 @@ namespace InstallerHelper
 
         public static void DeserializeCDATaskInfo()
         {
-            string strIconFilePath = EasyPrinterManagerV2.Model.Common.AppConfiguration.EPMAppData + "CDATaskInfo.bin";
+            string strIconFilePath = AppConfiguration.EPMAppData + "CDATaskInfo.bin";
 
             if (!File.Exists(strIconFilePath))
                 return;
@@ -552,20 +552,20 @@ namespace InstallerHelper
             {
                 foreach (S2PCTaskInfo objScan2pcTaskInfo in m_objCDATaskInfo.m_dicScan2pcTaskList.Values)
                 {
-                    CDATask.CreateCdaS2PcTask(strOem, objScan2pcTaskInfo.m_ScannerType, objScan2pcTaskInfo.m_DeviceIdentifier, objScan2pcTaskInfo.m_DeviceUniqueKey, objScan2pcTaskInfo.m_DeviceConnectionType);
+                    CreateCdaS2PcTask(strOem, objScan2pcTaskInfo.m_ScannerType, objScan2pcTaskInfo.m_DeviceIdentifier, objScan2pcTaskInfo.m_DeviceUniqueKey, objScan2pcTaskInfo.m_DeviceConnectionType);
 
                 }
 
                 foreach (F2PCTaskInfo objFax2pcTaskInfo in m_objCDATaskInfo.m_dicFax2pcTaskList.Values)
                 {
-                    CDATask.CreateCdaFax2PcTask(strOem, objFax2pcTaskInfo.m_DeviceIdentifier, objFax2pcTaskInfo.m_DeviceUniqueKey, objFax2pcTaskInfo.m_DeviceConnectionType);
+                    CreateCdaFax2PcTask(strOem, objFax2pcTaskInfo.m_DeviceIdentifier, objFax2pcTaskInfo.m_DeviceUniqueKey, objFax2pcTaskInfo.m_DeviceConnectionType);
 
                 }
 
                 if (m_objCDATaskInfo.m_dicAlertTask.Count() > 0)
                 {
                     AlertTaskInfo objAlertTaskInfo = m_objCDATaskInfo.m_dicAlertTask.ElementAt(0).Value;
-                    CDATask.CreateCdaAlertTask(strOem, objAlertTaskInfo.m_AlertTypeFlags, objAlertTaskInfo.m_PrinterAlertInterval, objAlertTaskInfo.m_EmailAlertInterval);
+                    CreateCdaAlertTask(strOem, objAlertTaskInfo.m_AlertTypeFlags, objAlertTaskInfo.m_PrinterAlertInterval, objAlertTaskInfo.m_EmailAlertInterval);
                 }
             }
 

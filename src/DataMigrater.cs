@@ -67,14 +67,14 @@ namespace InstallerHelper
                             {
                                 S2PCTaskInfo scan2pcTask = CDATask.m_objCDATaskInfo.m_dicScan2pcTaskList[scan2pcItem];
 
-                                objScanFaxProtocolHandler.UnregisterScan2PCUser(scan2pcTask.m_DeviceIdentifier, scan2pcTask.m_DeviceUniqueKey, scan2pcTask.m_DeviceConnectionType == Cda.CdaDefinitions.SCAN2PC_CONNECTION_TYPE_USB, scan2pcTask.m_ScannerType == Cda.CdaDefinitions.SCAN2PC_SCANNER_TYPE_NONLCD);
+                                objScanFaxProtocolHandler.UnregisterScan2PCUser(scan2pcTask.m_DeviceIdentifier, scan2pcTask.m_DeviceUniqueKey, scan2pcTask.m_DeviceConnectionType == CdaDefinitions.SCAN2PC_CONNECTION_TYPE_USB, scan2pcTask.m_ScannerType == CdaDefinitions.SCAN2PC_SCANNER_TYPE_NONLCD);
                             }
 
                             foreach (UInt32 fax2pcItem in CDATask.m_objCDATaskInfo.m_dicFax2pcTaskList.Keys)
                             {
                                 F2PCTaskInfo fax2pcTask = CDATask.m_objCDATaskInfo.m_dicFax2pcTaskList[fax2pcItem];
 
-                                objScanFaxProtocolHandler.UnregisterFax2pcUser(fax2pcTask.m_DeviceIdentifier, fax2pcTask.m_DeviceUniqueKey, fax2pcTask.m_DeviceConnectionType == Cda.CdaDefinitions.FAX2PC_CONNECTION_TYPE_USB);
+                                objScanFaxProtocolHandler.UnregisterFax2pcUser(fax2pcTask.m_DeviceIdentifier, fax2pcTask.m_DeviceUniqueKey, fax2pcTask.m_DeviceConnectionType == CdaDefinitions.FAX2PC_CONNECTION_TYPE_USB);
                             }
 
                             Helper.DeleteTrayMenuList(m_strOEM, m_strAppName);
@@ -212,7 +212,7 @@ namespace InstallerHelper
 						CDATask.DeleteAllCdaTrayTask();
                         bRet = CDATask.CreateCdaTrayTask(ref dwTaskID);
 						
-                        string strEPMExe = System.IO.Path.Combine(AppConfiguration.EPMInstalledFolder, EasyPrinterManagerV2.Model.Common.AppConfiguration.AppExeName);
+                        string strEPMExe = Path.Combine(AppConfiguration.EPMInstalledFolder, AppConfiguration.AppExeName);
 
                         // The logon preload task is scheduled only when the executable is already
                         // on disk.

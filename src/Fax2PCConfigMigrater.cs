@@ -89,7 +89,7 @@ namespace InstallerHelper
         {
             // Output goes to <AppData>\<vendor>\<app>\Fax2PC\<device identifier>, the same folder
             // that SerializeFax2pcConfig uses.
-            string pszFilePath = System.Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\" + m_strVendor + "\\" + m_strAppName + "\\Fax2PC\\" + strDevIdentifier;
+            string pszFilePath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\" + m_strVendor + "\\" + m_strAppName + "\\Fax2PC\\" + strDevIdentifier;
 
             if (Directory.Exists(pszFilePath) == false)
                 Directory.CreateDirectory(pszFilePath);
@@ -141,7 +141,7 @@ namespace InstallerHelper
             string strService = "pcfaxconfig.xml";
             string strConfigPath = Path.GetTempPath() + "\\" + m_strVendor + "\\EPMBackup\\FaxConfig\\" + strService;
 
-            EasyPrinterManagerV2.Model.FaxtoPCSetting.FaxtoPCConfiguration obFax2pcConfig = new FaxtoPCConfiguration();
+            FaxtoPCConfiguration obFax2pcConfig = new FaxtoPCConfiguration();
 
             try
             {
@@ -225,13 +225,13 @@ namespace InstallerHelper
             return SerializeFax2pcConfig(strDevIdentifier, ref obFax2pcConfig);
         }
 
-        private bool SerializeFax2pcConfig(string strDevIdentifier, ref EasyPrinterManagerV2.Model.FaxtoPCSetting.FaxtoPCConfiguration objFaxtoPCConfiguration)
+        private bool SerializeFax2pcConfig(string strDevIdentifier, ref FaxtoPCConfiguration objFaxtoPCConfiguration)
         {
             try
             {
-                XmlSerializer obFax2pcSerializer = new XmlSerializer(typeof(EasyPrinterManagerV2.Model.FaxtoPCSetting.FaxtoPCConfiguration));
+                XmlSerializer obFax2pcSerializer = new XmlSerializer(typeof(FaxtoPCConfiguration));
 
-                string strFaxSettingsPath = System.Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\" + m_strVendor + "\\" + m_strAppName + "\\Fax2PC\\" + strDevIdentifier;
+                string strFaxSettingsPath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\" + m_strVendor + "\\" + m_strAppName + "\\Fax2PC\\" + strDevIdentifier;
 
                 if (Directory.Exists(strFaxSettingsPath) == false)
                     Directory.CreateDirectory(strFaxSettingsPath);
@@ -275,7 +275,7 @@ namespace InstallerHelper
             try
             {
                 if (IsFax2pcEnabled(strPort) == true)
-                    bSuccess = CDATask.CreateCdaFax2PcTask(m_strVendor, strPort, strDevIdentifier, (IsUSB == true) ? Cda.CdaDefinitions.SCAN2PC_CONNECTION_TYPE_USB : Cda.CdaDefinitions.SCAN2PC_CONNECTION_TYPE_NETWORK);
+                    bSuccess = CDATask.CreateCdaFax2PcTask(m_strVendor, strPort, strDevIdentifier, (IsUSB == true) ? CdaDefinitions.SCAN2PC_CONNECTION_TYPE_USB : CdaDefinitions.SCAN2PC_CONNECTION_TYPE_NETWORK);
             }
             catch (Exception e)
             {

@@ -305,7 +305,7 @@ namespace InstallerHelper
                             string oemFolderToBeDeleted= strAppDataPath + "\\" + OemName;
                             // The OEM folder is removed only when it has no entries left, so data
                             // from other products by the same OEM remains.
-                            if (Directory.Exists(oemFolderToBeDeleted) && System.IO.Directory.GetFileSystemEntries(oemFolderToBeDeleted).Length == 0)
+                            if (Directory.Exists(oemFolderToBeDeleted) && Directory.GetFileSystemEntries(oemFolderToBeDeleted).Length == 0)
                             {
                                 Directory.Delete(oemFolderToBeDeleted, true);
                             }
@@ -394,7 +394,7 @@ namespace InstallerHelper
             {
                 // The per-port result is ignored; the return value only reports whether any port
                 // was found.
-                Helper.ActivateScan2pc(port);
+                ActivateScan2pc(port);
             }
             if (lstPorts.Count > 0)
                 return true;

@@ -37,7 +37,7 @@ namespace InstallerHelper
             }
             // The same unregister request goes out over either transport; only the protocol object
             // differs.
-            objScanToPCProtocol.SendRegistrationXml(EasyPrinterManagerV2.Model.ScantoPCSetting.REQUEST_TYPE.UNREGISTER);
+            objScanToPCProtocol.SendRegistrationXml(REQUEST_TYPE.UNREGISTER);
         }
 
         public void UnregisterFax2pcUser(string strPort, string strDeviceUniqeID, Boolean IsUSB)
