@@ -38,7 +38,7 @@ namespace InstallerHelper
             m_objPrinterAlertSettings = new PrinterAlertSettings();
             // The backup is read from the temp folder under the vendor name, so the backup step
             // must have written it there first.
-            String strAppDataFolder = Path.GetTempPath() + "\\" + m_strVendor + "\\EPMBackup\\AlertSetting\\alertsettings.xml";
+            String strPath = Path.GetTempPath() + "\\" + m_strVendor + "\\EPMBackup\\AlertSetting\\alertsettings.xml";
             try
             {
                 XmlReaderSettings xmlReadSettings = new XmlReaderSettings();
@@ -47,7 +47,7 @@ namespace InstallerHelper
                 xmlReadSettings.DtdProcessing = DtdProcessing.Ignore;
                 xmlReadSettings.XmlResolver = null;
                 XDocument xDoc;
-                using (XmlReader xmlRead = XmlReader.Create(strAppDataFolder, xmlReadSettings))
+                using (XmlReader xmlRead = XmlReader.Create(strPath, xmlReadSettings))
                 {
                     xDoc = XDocument.Load(xmlRead);
                 }
@@ -64,12 +64,12 @@ namespace InstallerHelper
 
                 // The same variable is reused, now holding the output folder rather than the
                 // backup path.
-                strAppDataFolder = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\" + m_strVendor
+                strPath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\" + m_strVendor
                                             + "\\" + m_strAppName + "\\Alert";
-                if (!Directory.Exists(strAppDataFolder))
-                    Directory.CreateDirectory(strAppDataFolder);
+                if (!Directory.Exists(strPath))
+                    Directory.CreateDirectory(strPath);
 
-                strAppDataFolder += "\\Alert.xml";
+                strPath += "\\Alert.xml";
 
                 XmlSerializer XmlSerial = new XmlSerializer(typeof(PrinterAlertSettings));
                 XmlWriterSettings XmlWtSettings = new XmlWriterSettings();
@@ -80,7 +80,7 @@ namespace InstallerHelper
                 XmlWtSettings.NewLineHandling = NewLineHandling.Replace;
                 // The writer is created outside the using statement but still disposed by it,
                 // which also closes the file.
-                XmlWriter xmlWrite = XmlWriter.Create(strAppDataFolder, XmlWtSettings);
+                XmlWriter xmlWrite = XmlWriter.Create(strPath, XmlWtSettings);
                 using (xmlWrite)
                 {
                     XmlSerial.Serialize(xmlWrite, m_objPrinterAlertSettings);

@@ -60,12 +60,12 @@ namespace InstallerHelper
         {
             TaskItem objTaskItem = null;
 
-            string strIconFilePath = AppConfiguration.EPMAppData + "tray.bin";
+            string strFilePath = AppConfiguration.EPMAppData + "tray.bin";
 
-            if (!File.Exists(strIconFilePath))
+            if (!File.Exists(strFilePath))
                 return 0;
 
-            using (Stream stream = new FileStream(strIconFilePath, FileMode.Open))
+            using (Stream stream = new FileStream(strFilePath, FileMode.Open))
             {
                 try
                 {
@@ -442,7 +442,7 @@ namespace InstallerHelper
                     objFax2pcTaskInfo.m_DeviceUniqueKey = Fax2pcMonitor.mDeviceUniqueKey;
 
                     m_objCDATaskInfo.m_dicFax2pcTaskList.Add(nTaskList[nIteration], objFax2pcTaskInfo);
-                    LOG.Debug("LoadScan2pcTasks Task no = {0}, DeviceConnectionType = {1}, DeviceCommIdentifier = {2}, DeviceUniqueKey = {3}.",
+                    LOG.Debug("LoadFax2pcTasks Task no = {0}, DeviceConnectionType = {1}, DeviceCommIdentifier = {2}, DeviceUniqueKey = {3}.",
                         nIteration.ToString(), Fax2pcMonitor.mConnectionType, Fax2pcMonitor.mDeviceCommIdentifier, Fax2pcMonitor.mDeviceUniqueKey);
                     
                 }
@@ -504,9 +504,9 @@ namespace InstallerHelper
         {
             try
             {
-                string strIconFilePath = AppConfiguration.EPMAppData + "CDATaskInfo.bin";
+                string strFilePath = AppConfiguration.EPMAppData + "CDATaskInfo.bin";
 
-                using (Stream stream = new FileStream(strIconFilePath, FileMode.Create))
+                using (Stream stream = new FileStream(strFilePath, FileMode.Create))
                 {
                     BinaryFormatter binaryFormatter = new BinaryFormatter();
                     binaryFormatter.Serialize(stream, m_objCDATaskInfo);
@@ -522,12 +522,12 @@ namespace InstallerHelper
 
         public static void DeserializeCDATaskInfo()
         {
-            string strIconFilePath = AppConfiguration.EPMAppData + "CDATaskInfo.bin";
+            string strFilePath = AppConfiguration.EPMAppData + "CDATaskInfo.bin";
 
-            if (!File.Exists(strIconFilePath))
+            if (!File.Exists(strFilePath))
                 return;
 
-            using (Stream stream = new FileStream(strIconFilePath, FileMode.Open))
+            using (Stream stream = new FileStream(strFilePath, FileMode.Open))
             {
                 try
                 {
@@ -577,10 +577,10 @@ namespace InstallerHelper
 
         public static void RestartTray()
         {
-            PreferenceSettingDlgVM objPreferenceSettginVm = new PreferenceSettingDlgVM();
-            objPreferenceSettginVm.InitializeVM();
+            PreferenceSettingDlgVM objPreferenceSettingVm = new PreferenceSettingDlgVM();
+            objPreferenceSettingVm.InitializeVM();
 
-            if (objPreferenceSettginVm.IsEPMEnabled || objPreferenceSettginVm.IsOrderSuppliesEnabled || objPreferenceSettginVm.IsAlertListEnabled || objPreferenceSettginVm.IsECMEnabled)
+            if (objPreferenceSettingVm.IsEPMEnabled || objPreferenceSettingVm.IsOrderSuppliesEnabled || objPreferenceSettingVm.IsAlertListEnabled || objPreferenceSettingVm.IsECMEnabled)
             {
                 CDAMgr CDAManager = new CDAMgr();
                 uint[] taskList = new uint[100];

@@ -44,7 +44,7 @@ namespace InstallerHelper
             // Path.GetTempPath already ends in a separator, so the joined path holds a doubled
             // backslash, which Windows accepts.
             string strCredPath = Path.GetTempPath() + "\\" + m_strVendor + "\\EPMBackup\\FaxConfig\\" + strService;
-            string strUserIdID;
+            string strUserId;
             string strUniqueId;
 
             try
@@ -60,14 +60,14 @@ namespace InstallerHelper
                     {
                         // Attributes must be read before ReadElementString, because that call
                         // moves the reader off the element.
-                        strUserIdID = reader.GetAttribute("userid");
+                        strUserId = reader.GetAttribute("userid");
                         strUniqueId = reader.GetAttribute("uniqueid");
 
                         // The text of the device element is the port. Each match rewrites the
                         // registration file, so when a port appears twice the last entry wins.
                         if (strPort == reader.ReadElementString())
                         {
-                            bReturn = SaveFaxRegistrationXml(strUserIdID, strUniqueId, strDevIdentifier);
+                            bReturn = SaveFaxRegistrationXml(strUserId, strUniqueId, strDevIdentifier);
                         }
                         reader.MoveToContent();
                     }
@@ -89,23 +89,23 @@ namespace InstallerHelper
         {
             // Output goes to <AppData>\<vendor>\<app>\Fax2PC\<device identifier>, the same folder
             // that SerializeFax2pcConfig uses.
-            string pszFilePath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\" + m_strVendor + "\\" + m_strAppName + "\\Fax2PC\\" + strDevIdentifier;
+            string strFilePath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\" + m_strVendor + "\\" + m_strAppName + "\\Fax2PC\\" + strDevIdentifier;
 
-            if (Directory.Exists(pszFilePath) == false)
-                Directory.CreateDirectory(pszFilePath);
+            if (Directory.Exists(strFilePath) == false)
+                Directory.CreateDirectory(strFilePath);
 
-            pszFilePath = pszFilePath + "\\FaxIDReg.xml";
+            strFilePath = strFilePath + "\\FaxIDReg.xml";
 
             // Creates the file empty, or truncates it, before the writer opens it again. The
             // handle is released at once so that XmlWriter.Create can open the same path.
-            FileStream fs = File.Create(pszFilePath);
+            FileStream fs = File.Create(strFilePath);
 
             fs.Dispose();
 
             // Create a writer and write a new file.
             try
             {
-                using(XmlWriter writer = XmlWriter.Create(pszFilePath))
+                using(XmlWriter writer = XmlWriter.Create(strFilePath))
                 {
                     writer.WriteStartDocument();
                     // The output shape is <root><F2PC_Regi RegiType="ADD" UserID=".."

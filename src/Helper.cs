@@ -182,9 +182,9 @@ namespace InstallerHelper
                             }
                             catch (Exception ex)
                             {
-                                // A failure in one hive is logged and skipped; line 170 still sets
-                                // true, so the return value reflects only errors outside the
-                                // per-hive loop.
+                                // A failure in one hive is logged and skipped; the "ret = true" after the
+                                // loops still sets true, so the return value reflects only errors outside
+                                // the per-hive loop.
                                 ret = false;
                                 LOG.Debug(ex.StackTrace);
                                 LOG.Debug(ex.Message);
@@ -316,7 +316,7 @@ namespace InstallerHelper
             catch (Exception ex)
             {
                 // One exception stops the loop, so users after the failing one are not cleaned up.
-                LOG.Debug("DeleteTrayMenuList Exception occured. Message = {0}", ex.Message);
+                LOG.Debug("DeleteAppData Exception occured. Message = {0}", ex.Message);
             }
         }
 

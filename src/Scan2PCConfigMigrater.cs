@@ -65,10 +65,10 @@ namespace InstallerHelper
 
                     Directory.CreateDirectory(Scan2PCUtility.GetScanConfigPath(m_strVendor, m_strAppName, strDevIdentifier));
 
-                    string strLauncherPath = Scan2PCUtility.GetScanConfigPath(m_strVendor, m_strAppName, strDevIdentifier) + "\\" + "ScanID.bin";
+                    string strScanIDPath = Scan2PCUtility.GetScanConfigPath(m_strVendor, m_strAppName, strDevIdentifier) + "\\" + "ScanID.bin";
 
                     //Serialize
-                    Stream stream = File.Open(strLauncherPath, FileMode.Create);
+                    Stream stream = File.Open(strScanIDPath, FileMode.Create);
                     BinaryFormatter bFormatter = new BinaryFormatter();
                     bFormatter.Serialize(stream, scanCred);
                     stream.Close();
@@ -120,10 +120,10 @@ namespace InstallerHelper
                                  }
 
                                  Directory.CreateDirectory(Scan2PCUtility.GetScanConfigPath(m_strVendor, m_strAppName, strMacAddr));
-                                 string strLauncherPath = Scan2PCUtility.GetScanConfigPath(m_strVendor, m_strAppName, strMacAddr) + "\\" + "ScanID.bin";
+                                 string strScanIDPath = Scan2PCUtility.GetScanConfigPath(m_strVendor, m_strAppName, strMacAddr) + "\\" + "ScanID.bin";
 
                                  //Serialize
-                                 Stream stream = File.Open(strLauncherPath, FileMode.Create);
+                                 Stream stream = File.Open(strScanIDPath, FileMode.Create);
                                  BinaryFormatter bFormatter = new BinaryFormatter();
                                  bFormatter.Serialize(stream, scanCred);
                                  stream.Close();
@@ -688,17 +688,17 @@ namespace InstallerHelper
 
                     while (configReader.Name.CompareTo("device") == 0)
                     {
-                        ScanEnabledDeviceInfo strDeviceInfo = new ScanEnabledDeviceInfo();
-                        strDeviceInfo.pid = configReader.GetAttribute("pid");
-                        strDeviceInfo.vid = configReader.GetAttribute("vid");
-                        strDeviceInfo.model = configReader.GetAttribute("model");
-                        strDeviceInfo.nonelcd = configReader.GetAttribute("nonelcd");
-                        strDeviceInfo.is_usb = configReader.GetAttribute("is_usb");
-                        strDeviceInfo.is_autoauthenticate = configReader.GetAttribute("is_autoauthenticate");
+                        ScanEnabledDeviceInfo objDeviceInfo = new ScanEnabledDeviceInfo();
+                        objDeviceInfo.pid = configReader.GetAttribute("pid");
+                        objDeviceInfo.vid = configReader.GetAttribute("vid");
+                        objDeviceInfo.model = configReader.GetAttribute("model");
+                        objDeviceInfo.nonelcd = configReader.GetAttribute("nonelcd");
+                        objDeviceInfo.is_usb = configReader.GetAttribute("is_usb");
+                        objDeviceInfo.is_autoauthenticate = configReader.GetAttribute("is_autoauthenticate");
 
                         // The element text (the port) is the key. A second device with the same
                         // port makes Add throw.
-                        m_dicScanEnabledDeviceInfo.Add(configReader.ReadElementString(), strDeviceInfo);
+                        m_dicScanEnabledDeviceInfo.Add(configReader.ReadElementString(), objDeviceInfo);
                         configReader.MoveToContent();
                     }
 

@@ -22,25 +22,25 @@ namespace InstallerHelper
             m_strAppName = strAppName;
         }
 
-        public void UnregisterScan2PCUser(string strPort, string strDeviceUniqeID, Boolean IsUSB, Boolean isNonLCD)
+        public void UnregisterScan2PCUser(string strPort, string strDeviceUniqueID, Boolean IsUSB, Boolean isNonLCD)
         {
             ScanToPCProtocol objScanToPCProtocol = null;
             // Only a USB device without an LCD uses the USB protocol; every other case, including
             // USB devices with an LCD, goes through the network protocol with the given port.
             if (IsUSB && isNonLCD)
             {
-                objScanToPCProtocol = new ScanToPCProtocolUSB(strPort, m_strVendor, strDeviceUniqeID, m_strAppName, ScanUIType.NONLCD);
+                objScanToPCProtocol = new ScanToPCProtocolUSB(strPort, m_strVendor, strDeviceUniqueID, m_strAppName, ScanUIType.NONLCD);
             }
             else
             {
-                objScanToPCProtocol = new ScanToPCProtocolNetwork(strPort, m_strVendor, strDeviceUniqeID, m_strAppName);
+                objScanToPCProtocol = new ScanToPCProtocolNetwork(strPort, m_strVendor, strDeviceUniqueID, m_strAppName);
             }
             // The same unregister request goes out over either transport; only the protocol object
             // differs.
             objScanToPCProtocol.SendRegistrationXml(REQUEST_TYPE.UNREGISTER);
         }
 
-        public void UnregisterFax2pcUser(string strPort, string strDeviceUniqeID, Boolean IsUSB)
+        public void UnregisterFax2pcUser(string strPort, string strDeviceUniqueID, Boolean IsUSB)
         {
 
             DeviceIdentifier objDevIdentifier = null;
@@ -57,7 +57,7 @@ namespace InstallerHelper
             }
 
             // The settings folder is keyed by the identifier's DeviceUniqueKey, not by the
-            // strDeviceUniqeID parameter, which this method never uses.
+            // strDeviceUniqueID parameter, which this method never uses.
             string strFax2pcFolder = AppConfiguration.EPMAppData + "\\Fax2PC\\" + objDevIdentifier.DeviceUniqueKey;
             string strFilePath = strFax2pcFolder + "\\FaxSettings.xml";
             try
