@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Diagnostics;
 using System.Linq;
+using System.Runtime.Serialization.Formatters.Binary;
 using System.Windows;
 
 using Microsoft.Win32;
@@ -238,7 +239,7 @@ namespace InstallerHelper
 
                             using (Stream output = new FileStream(strPath, FileMode.Create))
                             {
-                                System.Runtime.Serialization.Formatters.Binary.BinaryFormatter serializer = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
+                                BinaryFormatter serializer = new BinaryFormatter();
                                 serializer.Serialize(output, oTaskItem);
                                 output.Close();
                             }
